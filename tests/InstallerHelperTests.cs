@@ -22,8 +22,9 @@ public class InstallerHelperTests : IDisposable
         Directory.CreateDirectory(Path.Combine(root, "site\\Word\\ShiJuan"));
         foreach (string name in new[] { "Aspnetdb.sdf", "shiti.sdf", "ShiTiInfo.xml" })
             File.WriteAllText(Path.Combine(root, "site\\App_Data\\" + name), "");
+        string dll = "site\\" + binFolder + "/ShitiInstallNew.dll";
         Directory.CreateDirectory(Path.Combine(root, "site\\" + binFolder));
-        File.Copy(Path.Combine(Here, "ShitiInstallNew.dll"), Path.Combine(root, "site\\" + binFolder + "/ShitiInstallNew.dll"));
+        File.Copy(Path.Combine(Here, "ShitiInstallNew.dll"), Path.Combine(root, dll));
         if (inetinfo != null)
             File.Copy(Path.Combine(Here, inetinfo), Path.Combine(root, "\\inetsrv\\inetinfo.exe"));
         // Mono looks aspnet_regiis.exe up on PATH, then runs it from the working directory.
@@ -33,7 +34,7 @@ public class InstallerHelperTests : IDisposable
         File.Copy(Path.Combine(Here, "aspnet_regiis.exe"), Path.Combine(Framework, "aspnet_regiis.exe"));
         Process.Start("chmod", "+x " + Path.Combine(root, "path/aspnet_regiis.exe")).WaitForExit();
 
-        var start = new ProcessStartInfo("mono", "/usr/lib/mono/4.5/installutil.exe \"site\\" + binFolder + "/ShitiInstallNew.dll\"")
+        var start = new ProcessStartInfo("mono", "/usr/lib/mono/4.5/installutil.exe \"" + dll + "\"")
         {
             WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true
         };
