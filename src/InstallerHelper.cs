@@ -50,7 +50,7 @@ namespace ShitiInstallNew
                     winuserName = "IIS_WPG";
                 }
                 if (osversion.ToLower().Contains("nt 6")) {
-                    winuserName = "Authenticated Users";
+                    winuserName = "IIS_IUSRS";
                 }
                 sw.WriteLine("set file and folder fullcontrol...user name:" + winuserName);
                 addpathPower(execu.Location.Remove(index) + "\\App_Data\\Aspnetdb.sdf", winuserName, "FullControl");
@@ -67,9 +67,9 @@ namespace ShitiInstallNew
             try
             {                
                 System.Diagnostics.FileVersionInfo FVI = System.Diagnostics.FileVersionInfo.GetVersionInfo(Environment.SystemDirectory + "\\inetsrv\\inetinfo.exe");
-                // Registration runs only when the file version is empty or lacks "5.": "6.0.6000"
-                // runs it, "5.1.2600" skips it.
-                if (string.IsNullOrEmpty(FVI.FileVersion) || !FVI.FileVersion.Contains("5.")) {
+                // Registration runs only when the file version is empty or does not start with "5.":
+                // "6.0.6000" and "7.5.7600" run it, "5.1.2600" skips it.
+                if (string.IsNullOrEmpty(FVI.FileVersion) || !FVI.FileVersion.StartsWith("5.")) {
                     // "IIS_WPG" is set only by the "nt 5.2" branch, so only that case gets "-r
                     // -enable"; every other case gets "-i".
                     string arguments = winuserName == "IIS_WPG" ? "-r -enable" : "-i";

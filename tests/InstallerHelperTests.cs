@@ -71,6 +71,10 @@ public class InstallerHelperTests : IDisposable
         Assert.False(File.Exists(Path.Combine(Framework, "aspnet_regiis.args")));
         Dispose();
 
+        InstallUtil("bin", "iis75/inetinfo.exe");
+        Assert.Equal("-i\n", Registered);
+        Dispose();
+
         log = InstallUtil("lib", "inetinfo.exe");
         Assert.Contains("set fullcontorl error msg:", log);
         Assert.DoesNotContain("Operation is not supported", log);
